@@ -1,0 +1,319 @@
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using WebSocket4Net;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using SinSam.Lib.WPF.Toolkits;
+using System.Windows.Threading;
+using SinSam.Lib.WPF.Helpers;
+using System.Text.RegularExpressions;
+using SuperSocket.ClientEngine;
+using IPCObject;
+
+namespace WhileboardMain.Helpers
+{
+    public class WebSocketHelper : Singleton<WebSocketHelper>
+    {
+        const string m_ReciceMsgPattern = "(?<k>(\\\\\"|'))";
+        static readonly MatchEvaluator m_ReceiveMatchEvaluator = match => @"\""";
+        Dictionary<WebSocket, string> m_SendMsg = new Dictionary<WebSocket, string>();
+        WebSocket m_WebSocket;
+        CancellationTokenSource m_CancelSource;
+        string m_WsUrl;
+
+        IJsHandler m_JsHandler;
+        bool m_IsOpened;
+        volatile bool m_IsFirstGetHistory;
+        volatile bool m_IsShowError;
+
+        internal async Task Start(string url, IJsHandler jsHandler)
+        {
+            if (m_CancelSource != null)
+                return;
+            m_CancelSource = new CancellationTokenSource();
+            if (url.Contains("&scene=") == false)
+                url += "&scene=200";
+            m_WsUrl = url;
+            m_JsHandler = jsHandler;
+            var etmJsHandlerExists= m_JsHandler.RunJS("return 'function' === typeof (window.socketOpened)");
+            if (etmJsHandlerExists.ToBoolean(etmJsHandlerExists.JsExecState)==false)
+                return;
+            try
+            {
+                await Task.Delay(1000);
+                NewConnect(m_WebSocket);
+            }
+            catch (System.Exception ex)
+            {
+                LibHelper.LogFatal(ex, nameof(WebSocketHelper) + "::" + nameof(Start));
+                MyNamedPipeServer.Instance.Send(MyIPCMsgType.ShowMsgBoxAndExitProcess, "websocket连接失败，请联系管理员！");
+            }
+        }
+
+        void StartHeartbeatTimer()
+        { }
+
+        void OnHeartbeatTimer(object state)
+        {
+            try
+            {
+                if (m_WebSocket == null || m_CancelSource.IsCancellationRequested)
+                    return;
+                if (m_WebSocket.State != WebSocketState.Open)
+                    return;
+                string strMsg = "HEARTBEAT 1";
+
+                m_WebSocket.Send(strMsg);
+            }
+            catch {
+            }
+        }
+
+        internal void Send(string msg)
+        {
+            if (m_WebSocket == null || m_CancelSource.IsCancellationRequested || string.IsNullOrWhiteSpace(msg))
+                return;
+            if (m_WebSocket.State != WebSocketState.Open)
+            {
+                MyNamedPipeServer.Instance.Send(MyIPCMsgType.ShowMsgBoxAndExitProcess, "websocket连接失败，信息发送失败！");
+                return;
+            }
+            var ws=new WebSocket(m_WsUrl);
+
+            lock (m_SendMsg)
+            {
+                DisposeSendMsgWS();
+                m_SendMsg.Add(ws, msg);
+            }
+            ws.Opened += Ws_Opened;
+            ws.Open();
+        }
+
+        private void DisposeSendMsgWS()
+        {
+            if (m_SendMsg.Count < 5)
+                return;
+            try
+            {
+                foreach(var kv in m_SendMsg)
+                {
+                    kv.Key.Opened -= Ws_Opened;
+                    kv.Key.Close();
+                    kv.Key.Dispose();
+                }
+            }
+            catch { }
+            m_SendMsg.Clear();
+        }
+
+        private void Ws_Opened(object sender, System.EventArgs e)
+        {
+            var ws = sender as WebSocket;
+            if (ws != null)
+            {
+                ws.Opened -= Ws_Opened;
+                if (m_SendMsg.TryGetValue(ws, out var msg))
+                {
+                    lock (m_SendMsg)
+                    {
+                        m_SendMsg.Remove(ws);
+                    }
+                }
+                try
+                {
+                    ws.Send(msg);
+                    ws.Close();
+                }
+                catch (System.Exception)
+                {
+                }
+                finally
+                {
+                    ws.Dispose();
+                }
+            }
+        }
+
+        void NewConnect(WebSocket oldWs)
+        {
+            DisposeWS(oldWs);
+            Connect(m_WsUrl);
+        }
+
+        void Connect(string url)
+        {
+
+            try
+            {
+                WebSocket ws = new WebSocket(url);
+                m_WebSocket = ws;
+                ws.ReceiveBufferSize = 8192;
+                ws.Closed += M_WebSocket_Closed;
+                ws.Opened += M_WebSocket_Opened;
+                ws.MessageReceived += M_WebSocket_MessageReceived;
+                ws.Error += M_WebSocket_Error;
+                ws.Open();
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        private void M_WebSocket_Error(object sender, ErrorEventArgs e)
+        {
+            GetHistory();
+            if(m_IsShowError==false)
+            {
+                MyNamedPipeServer.Instance.Send(MyIPCMsgType.ShowMsgBoxAndExitProcess, "websocket异常：\n" + e.Exception.Message);
+                m_IsShowError = true;
+            }
+        }
+
+        async void M_WebSocket_Closed(object sender, System.EventArgs e)
+        {
+            if (m_WebSocket == null || m_CancelSource.IsCancellationRequested)
+                return;
+            if (sender is WebSocket ws)
+            {
+                ws.Closed -= M_WebSocket_Closed;
+                m_IsOpened = false;
+                await Task.Delay(5000);
+                NewConnect(ws);
+            }
+        }
+
+        private void M_WebSocket_MessageReceived(object sender, MessageReceivedEventArgs e)
+        {
+            string msg = e.Message;
+            if (msg.Length < 3 || (msg[0] != '[' && msg[0] != '{'))
+                return;
+            OnReciceMsg(msg);
+        }
+
+        void M_WebSocket_Opened(object sender, System.EventArgs e)
+        {
+            OnWsOpened();
+        }
+
+        void Close()
+        {
+            try
+            {
+                m_CancelSource?.Cancel();
+                if (m_WebSocket == null)
+                    return;
+                m_WebSocket.Closed -= M_WebSocket_Closed;
+                m_WebSocket.Opened -= M_WebSocket_Opened;
+                m_WebSocket.MessageReceived -= M_WebSocket_MessageReceived;
+                m_WebSocket.Error -= M_WebSocket_Error;
+                m_WebSocket.Close();
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        void DisposeWS(WebSocket oldWs = null)
+        {
+            try
+            {
+                var ws = oldWs == null ? m_WebSocket : oldWs;
+                if (ws != null)
+                {
+                    ws.Closed -= M_WebSocket_Closed;
+                    ws.Opened -= M_WebSocket_Opened;
+                    ws.MessageReceived -= M_WebSocket_MessageReceived;
+                    ws.Error -= M_WebSocket_Error;
+                    ws.Close();
+                    ws.Dispose();
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        void OnWsOpened()
+        {
+            m_IsShowError = false;
+            if (m_IsOpened)
+                return;
+            if (m_JsHandler != null)
+            {
+                UIHelper.InvokeOnUI(() =>
+                {
+                    try
+                    {
+                        if (m_IsOpened)
+                            return;
+                        m_IsOpened = true;
+                        StartHeartbeatTimer();
+                        GetHistory();
+                    }
+                    catch (System.Exception)
+                    {
+                    }
+                });
+            }
+        }
+
+        void GetHistory()
+        {
+            if (m_IsFirstGetHistory)
+                return;
+            UIHelper.InvokeOnUI(async () =>
+            {
+                try
+                {
+                    if (m_IsFirstGetHistory)
+                        return;
+                    var etmJsHandlerExists = m_JsHandler.RunJS("return 'function' === typeof (window.socketOpened)");
+                    if (etmJsHandlerExists.ToBoolean(etmJsHandlerExists.JsExecState) == false)
+                        return;
+                    m_IsFirstGetHistory = true;
+                    await Task.Delay(800);
+                    m_JsHandler?.RunJS("socketOpened();");
+                }
+                catch (System.Exception)
+                {
+                }
+            });
+        }
+
+
+        void OnReciceMsg(string msg)
+        {
+            if (m_IsOpened == false)
+                return;
+            try
+            {
+                if (m_JsHandler != null)
+                {
+                    var jsonToken = JToken.Parse(msg);
+                    msg = Regex.Replace(jsonToken.ToString(Formatting.None), m_ReciceMsgPattern, m_ReceiveMatchEvaluator);//解析JSON时，双引号需要转义符
+                    msg = msg.Replace("\\", "\\\\");
+                    UIHelper.BeginInvokeOnUI(() =>
+                    {
+                        try
+                        {
+                            m_JsHandler?.RunJS("socketReceiveMessage('" + msg + "');");
+                        }
+                        catch (System.Exception)
+                        {
+                        }
+                    });
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        protected override void InnerDispose()
+        {
+            m_JsHandler = null;
+            Close();
+        }
+    }
+}
