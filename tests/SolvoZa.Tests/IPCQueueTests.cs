@@ -27,6 +27,11 @@ namespace SolvoZa.Tests
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(IPCQueue), "Channel", WellKnownObjectMode.SingleCall);
         }
 
+        internal string[] Peek()
+        {
+            return IPCQueue.Message?.ToArray() ?? new string[0];
+        }
+
         /// <summary>
         /// Takes every queued message, so each test sees only its own.
         /// </summary>

@@ -19,6 +19,7 @@ namespace WhileboardMain.Helpers
         static readonly MatchEvaluator m_ReceiveMatchEvaluator = match => @"\""";
         Dictionary<WebSocket, string> m_SendMsg = new Dictionary<WebSocket, string>();
         WebSocket m_WebSocket;
+        Timer m_HeartbeatTimer;
         CancellationTokenSource m_CancelSource;
         string m_WsUrl;
 
@@ -51,8 +52,15 @@ namespace WhileboardMain.Helpers
             }
         }
 
+        /// <summary>
+        /// One timer serves every connection: a heartbeat goes out at once and every 30 seconds
+        /// while the socket is open.
+        /// </summary>
         void StartHeartbeatTimer()
-        { }
+        {
+            if (m_HeartbeatTimer == null)
+                m_HeartbeatTimer = new Timer(OnHeartbeatTimer, null, 0, 30 * 1000);
+        }
 
         void OnHeartbeatTimer(object state)
         {
@@ -313,6 +321,7 @@ namespace WhileboardMain.Helpers
         protected override void InnerDispose()
         {
             m_JsHandler = null;
+            m_HeartbeatTimer?.Dispose();
             Close();
         }
     }

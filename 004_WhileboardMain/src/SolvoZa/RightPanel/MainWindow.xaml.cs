@@ -280,6 +280,8 @@ namespace SolvoZa.RightPanel {
         public MainWindow() {
             InitializeComponent();
             MessageSettings = new MessageSettings();
+            m_InvalidateTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(500) };
+            m_InvalidateTimer.Tick += M_InvalidateTimer_Tick;
             this.Loaded += MainWindow_Loaded;
             this.Closing += MainWindow_Closing;
             this.SourceInitialized += MainWindow_SourceInitialized;
@@ -368,6 +370,9 @@ namespace SolvoZa.RightPanel {
             MiniblinkBrowser.Path = VMLocator.VMUserInfo.InteractPage;
             EnvironmentStatisticsHelper.Init();
             MiniblinkBrowser.Core.MouseDown += Core_MouseDown;
+            MiniblinkBrowser.Core.AllowDrop = true;
+            MiniblinkBrowser.Core.DragEnter += Core_DragEnter;
+            MiniblinkBrowser.Core.DragDrop += Core_DragDrop;
             // The handle is valid here because SourceInitialized has already run; it is sent to
             // the host as a 64-bit integer on startup.
             IntPtr hMainWindow = new WindowInteropHelper(this).Handle;
