@@ -146,7 +146,7 @@ namespace SolvoZa.Tests
                 listener.Stop();
                 Url = "ws://127.0.0.1:" + port + "/room";
                 m_Server = new WebSocketServer(System.Net.IPAddress.Loopback, port, false);
-                m_Server.AddWebSocketService("/room", () => new Session(this));
+                m_Server.AddWebSocketService<Session>("/room", session => session.Room = this);
                 m_Server.Start();
             }
 
@@ -175,16 +175,11 @@ namespace SolvoZa.Tests
 
             private class Session : WebSocketBehavior
             {
-                private readonly RoomServer m_Room;
+                internal RoomServer Room;
 
-                internal Session(RoomServer room)
-                {
-                    m_Room = room;
-                }
+                protected override void OnOpen() => Interlocked.Increment(ref Room.m_Connections);
 
-                protected override void OnOpen() => Interlocked.Increment(ref m_Room.m_Connections);
-
-                protected override void OnMessage(WebSocketSharp.MessageEventArgs e) => m_Room.Received.Enqueue(e.Data);
+                protected override void OnMessage(WebSocketSharp.MessageEventArgs e) => Room.Received.Enqueue(e.Data);
             }
         }
     }
