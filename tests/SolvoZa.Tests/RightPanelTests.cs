@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -30,20 +29,6 @@ namespace SolvoZa.Tests
             MyNamedPipeServer.Instance.SetServerName(m_Host.PortName);
         }
 
-        internal static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > milliseconds)
-                {
-                    return false;
-                }
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
         [Fact]
         public void PanelMessagesReachTheHostQueue()
         {
@@ -66,25 +51,25 @@ namespace SolvoZa.Tests
             {
                 await helper.Start(room.Url + "?id=1", page);
 
-                Assert.True(WaitFor(() => page.Scripts.Contains("socketOpened();")));
-                Assert.True(WaitFor(() => room.Received.Contains("HEARTBEAT 1")));
+                Assert.True(TestHelper.WaitFor(() => page.Scripts.Contains("socketOpened();")));
+                Assert.True(TestHelper.WaitFor(() => room.Received.Contains("HEARTBEAT 1")));
 
                 // Only JSON text reaches the page; double quotes stay escaped in its string literal.
                 room.Broadcast("pong");
                 room.Broadcast("{\"text\":\"say \\\"hi\\\"\"}");
-                Assert.True(WaitFor(() => page.Scripts.Any(s => s.StartsWith("socketReceiveMessage"))));
+                Assert.True(TestHelper.WaitFor(() => page.Scripts.Any(s => s.StartsWith("socketReceiveMessage"))));
                 Thread.Sleep(200);
                 Assert.Equal(new[] { "socketReceiveMessage('{\"text\":\"say \\\\\"hi\\\\\"\"}');" }, page.Scripts.Where(s => s.StartsWith("socketReceiveMessage")));
 
                 helper.Send("{\"cmd\":1}");
-                Assert.True(WaitFor(() => room.Received.Contains("{\"cmd\":1}")));
+                Assert.True(TestHelper.WaitFor(() => room.Received.Contains("{\"cmd\":1}")));
 
                 int connections = room.Connections;
                 room.CloseSessions();
-                Assert.True(WaitFor(() => room.Connections > connections, 10000));
+                Assert.True(TestHelper.WaitFor(() => room.Connections > connections, 10000));
 
                 room.Stop();
-                Assert.True(WaitFor(() => m_Host.Peek().Any(m => m.StartsWith("{\"type\":5,\"msg\":\"websocket")), 15000));
+                Assert.True(TestHelper.WaitFor(() => m_Host.Peek().Any(m => m.StartsWith("{\"type\":5,\"msg\":\"websocket")), 15000));
             }
             finally
             {
@@ -103,13 +88,10 @@ namespace SolvoZa.Tests
 
             new InvalidOperationException("boom").LogFatal("Panel::Test");
 
-            string records = Path.Combine(appData, "peldaro", "SolvoZa", "BugReport");
-            Assert.True(WaitFor(() => Directory.Exists(records) && Directory.GetFiles(records, "*.args.txt").Length > 0, 15000));
-            Thread.Sleep(200);
-            string[] call = File.ReadAllLines(Directory.GetFiles(records, "*.args.txt").Single());
+            string[] call = Assert.Single(TestHelper.BugReportCalls(appData, 1, 15000));
             Assert.Equal(new[] { "6", "0", "true", "", "0" }, call.Take(1).Concat(call.Skip(2)));
             Assert.StartsWith(LibHelper.CachedDirectory, call[1]);
-            string report = File.ReadAllText(Directory.GetFiles(records, "*.txt").Single(f => !f.EndsWith(".args.txt")));
+            string report = File.ReadAllText(Directory.GetFiles(TestHelper.BugReportFolder(appData), "*.txt").Single(f => !f.EndsWith(".args.txt")));
             Assert.Contains("异常标题：Panel::Test", report);
             Assert.Contains("System.InvalidOperationException: boom", report);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace SolvoZa.Tests
@@ -41,22 +40,6 @@ namespace SolvoZa.Tests
             }
         }
 
-        /// <summary>
-        /// The argument lists BugReport.exe recorded, once the expected number has arrived.
-        /// </summary>
-        private string[][] BugReportCalls(int expected)
-        {
-            string folder = Path.Combine(SolvoZaData, "BugReport");
-            string[] files = new string[0];
-            for (int i = 0; i < 100 && files.Length < expected; i++)
-            {
-                files = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.args.txt") : new string[0];
-                Thread.Sleep(100);
-            }
-            Thread.Sleep(300);
-            return Directory.GetFiles(folder, "*.args.txt").Select(File.ReadAllLines).ToArray();
-        }
-
         [Theory]
         [InlineData(new[] { "solvoza://@-@id=7&x=1/" }, new[] { "@-@", "id=7&x=1" })]
         [InlineData(new[] { "SolvoZa.exe", "a b" }, new[] { "SolvoZa.exe", "a b" })]
@@ -80,7 +63,7 @@ namespace SolvoZa.Tests
 
             Assert.Contains("SolvoZa.exe started", RunStartup());
 
-            string[] call = Assert.Single(BugReportCalls(1));
+            string[] call = Assert.Single(TestHelper.BugReportCalls(m_AppData, 1, 10000));
             Assert.Equal(6, call.Length);
             Assert.Equal("6", call[0]);
             Assert.Equal("big.dmp", Path.GetFileName(call[1]));
@@ -101,7 +84,7 @@ namespace SolvoZa.Tests
 
             RunStartup();
 
-            string[] call = Assert.Single(BugReportCalls(1));
+            string[] call = Assert.Single(TestHelper.BugReportCalls(m_AppData, 1, 10000));
             Assert.Equal(new[] { "6", Path.Combine(logs, "solvoza_1.txt"), "12345", "true" }, call);
         }
     }
