@@ -64,22 +64,33 @@ namespace SolvoZa.AnswerMachine.ViewModel
                             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
                             SynchronizationContext.Current.Post(delegate (object obj1)
                             {
-                                //添加到表格
-                                foreach (RankingListItem Item in result_json.Data)
+                                try
                                 {
-                                    // An empty or null ImgUrl gives a null Photo. Accuracy arrives
-                                    // as a fraction and is truncated to a whole percent, e.g.
-                                    // 0.876 becomes 87.
-                                    RankList.Add(new Rank()
+                                    // A later response replaces the rows of an earlier one.
+                                    RankList.Clear();
+                                    //添加到表格
+                                    foreach (RankingListItem Item in result_json.Data)
                                     {
-                                        Index = Item.Ranking,
-                                        Photo = Item.ImgUrl == null || Item.ImgUrl == "" ? null : new BitmapImage(new Uri(Item.ImgUrl)),
-                                        UserName = Item.Name,
-                                        AnswerTimes = Item.AnswerTimes,
-                                        CorrectTimes = Item.CorrectTimes,
-                                        WrongTimes = Item.ErrorTimes,
-                                        Accuracy = (int)(Item.Accuracy * 100)
-                                    });
+                                        // An empty or null ImgUrl gives a null Photo. Accuracy arrives
+                                        // as a fraction and is truncated to a whole percent, e.g.
+                                        // 0.876 becomes 87.
+                                        RankList.Add(new Rank()
+                                        {
+                                            Index = Item.Ranking,
+                                            Photo = Item.ImgUrl == null || Item.ImgUrl == "" ? null : new BitmapImage(new Uri(Item.ImgUrl)),
+                                            UserName = Item.Name,
+                                            AnswerTimes = Item.AnswerTimes,
+                                            CorrectTimes = Item.CorrectTimes,
+                                            WrongTimes = Item.ErrorTimes,
+                                            Accuracy = (int)(Item.Accuracy * 100)
+                                        });
+                                    }
+                                }
+                                catch (Exception ex)
+                                {
+                                    // A null Data list or a bad ImgUrl fails here, on the UI thread.
+                                    AnswerMachine.ShowToast("返回的数据异常", "rankingListWindow");
+                                    AnswerMachine.RunLogFatal(ex, "AnswerMachine::VMRankingList::GetRankingList");
                                 }
                             }, null);
                         }));
@@ -91,8 +102,7 @@ namespace SolvoZa.AnswerMachine.ViewModel
                 }
                 catch (Exception ex)
                 {
-                    // Bad JSON, or a null Data list on code 0, ends up here and is logged as
-                    // fatal.
+                    // Bad JSON ends up here and is logged as fatal.
                     AnswerMachine.ShowToast("返回的数据异常", "rankingListWindow");
                     AnswerMachine.RunLogFatal(ex, "AnswerMachine::VMRankingList::GetRankingList");
                 }
