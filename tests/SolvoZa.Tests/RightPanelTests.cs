@@ -64,6 +64,14 @@ namespace SolvoZa.Tests
                 helper.Send("{\"cmd\":1}");
                 Assert.True(TestHelper.WaitFor(() => room.Received.Contains("{\"cmd\":1}")));
 
+                // Messages sent faster than their sockets open all arrive.
+                string[] burst = Enumerable.Range(2, 6).Select(i => "{\"cmd\":" + i + "}").ToArray();
+                foreach (string message in burst)
+                {
+                    helper.Send(message);
+                }
+                Assert.True(TestHelper.WaitFor(() => burst.All(room.Received.Contains)));
+
                 int connections = room.Connections;
                 room.CloseSessions();
                 Assert.True(TestHelper.WaitFor(() => room.Connections > connections, 10000));

@@ -93,7 +93,8 @@ namespace WhileboardMain.Helpers
                         {
                             if (retryCount >= 60)
                                 break;
-                            var json = ReadArgument(1);
+                            // The started process clears the argument to zero bytes once it has read it.
+                            var json = ReadArgument(1).Trim('\0');
                             if (string.IsNullOrWhiteSpace(json))
                                 break;
                             retryCount++;
@@ -134,6 +135,8 @@ namespace WhileboardMain.Helpers
             lock (m_Lock)
             {
                 m_OpenedAction = null;
+                m_ViewAccessor?.Dispose();
+                m_MemoryMappedFile?.Dispose();
             }
         }
     }

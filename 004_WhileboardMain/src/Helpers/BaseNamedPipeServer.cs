@@ -102,8 +102,9 @@ namespace WhileboardMain.Helpers
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ex.LogFatal("BaseNamedPipeServer::OnIPCReceviceMessage");
                 }
                 finally
                 {

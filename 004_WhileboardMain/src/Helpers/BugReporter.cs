@@ -152,6 +152,7 @@ namespace WhileboardMain.Helpers
                 _strBuffer.Append("UID：").Append(VMLocator.VMUserInfo?.UserId).AppendLine();
                 _strBuffer.Append("客户端时间：").Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")).AppendLine();
                 _strBuffer.Append("进程路径：").Append(_assemblyLocation).AppendLine();
+                m_Progress.Refresh();
                 // Working set in bytes shown as megabytes, e.g. 157286400 bytes gives 150.00M.
                 _strBuffer.Append("进程占用内存：").AppendFormat("{0:N}M", m_Progress.WorkingSet64 / 1024.0 / 1024.0).AppendLine();
                 _strBuffer.Append("进程线程数：").AppendFormat(m_Progress.Threads.Count.ToString()).AppendLine();

@@ -73,6 +73,7 @@ namespace WhileboardMain.Helpers
         /// </summary>
         private static BitmapSource TryGetBitmapSource(ClipboardImageInfo info, ref string format, ref string fileName)
         {
+            FileStream stream = null;
             try
             {
                 foreach (var myFileName in info.stringCollection)
@@ -98,7 +99,7 @@ namespace WhileboardMain.Helpers
                                 bitmap.BeginInit();
                                 // Stream stays open for the lazy decode and allows delete sharing;
                                 // it is closed when the item is disposed.
-                                bitmap.StreamSource = new FileStream(myFileName, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete);
+                                bitmap.StreamSource = stream = new FileStream(myFileName, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete);
                                 bitmap.EndInit();
                                 fileName = myFileName;
                                 return bitmap;
@@ -110,6 +111,8 @@ namespace WhileboardMain.Helpers
             }
             catch(Exception)
             {
+                // A file that fails to decode gives no bitmap, so its stream is closed here.
+                stream?.Dispose();
                 return null;
             }
         }
@@ -166,9 +169,10 @@ namespace WhileboardMain.Helpers
                 }
                 else
                 {
-                    // The loaded bitmap is held only weakly; the local variable keeps it alive
-                    // until it is read again just below.
+                    // The item holds the loaded bitmap until it is disposed, so it is still there
+                    // when read again just below.
                     info.bitmapSourceReference = new WeakReference<BitmapSource>(bitmapSource);
+                    info.heldBitmapSource = bitmapSource;
                 }
             }
 
@@ -294,6 +298,7 @@ namespace WhileboardMain.Helpers
             m_Stacks.Enqueue(new ClipboardImageInfo()
             {
                 bitmapSourceReference = new WeakReference<BitmapSource>(source),
+                heldBitmapSource = source,
                 callBack = callBack
             });
             StartThread();
@@ -317,6 +322,10 @@ namespace WhileboardMain.Helpers
         internal class ClipboardImageInfo
         {
             internal WeakReference<BitmapSource> bitmapSourceReference { get; set; }
+            /// <summary>
+            /// Keeps the bitmap from being collected before the worker thread has read it.
+            /// </summary>
+            internal BitmapSource heldBitmapSource;
             internal Action<string> callBack;
             internal Action<string> tipCallBack;
             internal StringCollection stringCollection;
@@ -342,6 +351,7 @@ namespace WhileboardMain.Helpers
                         bitmapSourceReference.SetTarget(null);
                     }
                     bitmapSourceReference = null;
+                    heldBitmapSource = null;
                     if (stringCollection != null)
                     {
                         stringCollection.Clear();

@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using WebSocket4Net;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SinSam.Lib.WPF.Toolkits;
@@ -16,7 +17,7 @@ namespace WhileboardMain.Helpers
     public class WebSocketHelper : Singleton<WebSocketHelper>
     {
         const string m_ReciceMsgPattern = "(?<k>(\\\\\"|'))";
-        static readonly MatchEvaluator m_ReceiveMatchEvaluator = match => @"\""";
+        static readonly MatchEvaluator m_ReceiveMatchEvaluator = match => match.Value == "'" ? @"\u0027" : @"\""";
         Dictionary<WebSocket, string> m_SendMsg = new Dictionary<WebSocket, string>();
         WebSocket m_WebSocket;
         Timer m_HeartbeatTimer;
@@ -95,6 +96,7 @@ namespace WhileboardMain.Helpers
                 m_SendMsg.Add(ws, msg);
             }
             ws.Opened += Ws_Opened;
+            ws.Closed += Ws_Closed;
             ws.Open();
         }
 
@@ -104,15 +106,17 @@ namespace WhileboardMain.Helpers
                 return;
             try
             {
-                foreach(var kv in m_SendMsg)
+                // Sockets still connecting keep their messages; only the others are released.
+                foreach(var kv in m_SendMsg.Where(pair => pair.Key.State != WebSocketState.Connecting).ToList())
                 {
                     kv.Key.Opened -= Ws_Opened;
+                    kv.Key.Closed -= Ws_Closed;
                     kv.Key.Close();
                     kv.Key.Dispose();
+                    m_SendMsg.Remove(kv.Key);
                 }
             }
             catch { }
-            m_SendMsg.Clear();
         }
 
         private void Ws_Opened(object sender, System.EventArgs e)
@@ -121,13 +125,15 @@ namespace WhileboardMain.Helpers
             if (ws != null)
             {
                 ws.Opened -= Ws_Opened;
-                if (m_SendMsg.TryGetValue(ws, out var msg))
+                string msg;
+                lock (m_SendMsg)
                 {
-                    lock (m_SendMsg)
+                    if (m_SendMsg.TryGetValue(ws, out msg))
                     {
                         m_SendMsg.Remove(ws);
                     }
                 }
+                // The socket is disposed once it has closed, so the message is not cut off.
                 try
                 {
                     ws.Send(msg);
@@ -135,12 +141,24 @@ namespace WhileboardMain.Helpers
                 }
                 catch (System.Exception)
                 {
-                }
-                finally
-                {
                     ws.Dispose();
                 }
             }
+        }
+
+        /// <summary>
+        /// A per-message socket is released once it has closed, with its message if it never opened.
+        /// </summary>
+        private void Ws_Closed(object sender, System.EventArgs e)
+        {
+            var ws = (WebSocket)sender;
+            ws.Opened -= Ws_Opened;
+            ws.Closed -= Ws_Closed;
+            lock (m_SendMsg)
+            {
+                m_SendMsg.Remove(ws);
+            }
+            ws.Dispose();
         }
 
         void NewConnect(WebSocket oldWs)
@@ -152,20 +170,14 @@ namespace WhileboardMain.Helpers
         void Connect(string url)
         {
 
-            try
-            {
-                WebSocket ws = new WebSocket(url);
-                m_WebSocket = ws;
-                ws.ReceiveBufferSize = 8192;
-                ws.Closed += M_WebSocket_Closed;
-                ws.Opened += M_WebSocket_Opened;
-                ws.MessageReceived += M_WebSocket_MessageReceived;
-                ws.Error += M_WebSocket_Error;
-                ws.Open();
-            }
-            catch (System.Exception)
-            {
-            }
+            WebSocket ws = new WebSocket(url);
+            m_WebSocket = ws;
+            ws.ReceiveBufferSize = 8192;
+            ws.Closed += M_WebSocket_Closed;
+            ws.Opened += M_WebSocket_Opened;
+            ws.MessageReceived += M_WebSocket_MessageReceived;
+            ws.Error += M_WebSocket_Error;
+            ws.Open();
         }
 
         private void M_WebSocket_Error(object sender, ErrorEventArgs e)
@@ -216,6 +228,7 @@ namespace WhileboardMain.Helpers
                 m_WebSocket.MessageReceived -= M_WebSocket_MessageReceived;
                 m_WebSocket.Error -= M_WebSocket_Error;
                 m_WebSocket.Close();
+                m_WebSocket.Dispose();
             }
             catch (System.Exception)
             {
@@ -323,6 +336,14 @@ namespace WhileboardMain.Helpers
             m_JsHandler = null;
             m_HeartbeatTimer?.Dispose();
             Close();
+            // Per-message sockets still pending are released as if they had closed.
+            lock (m_SendMsg)
+            {
+                foreach (var ws in m_SendMsg.Keys.ToList())
+                {
+                    Ws_Closed(ws, System.EventArgs.Empty);
+                }
+            }
         }
     }
 }

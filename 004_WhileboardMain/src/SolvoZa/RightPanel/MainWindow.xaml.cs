@@ -348,14 +348,15 @@ namespace SolvoZa.RightPanel {
             Singleton<MyNamedPipeServer>.Instance.SetServerName(VMLocator.VMUserInfo.NamedPipeClientName);
         }
         private void MainWindow_Closing(object sender, CancelEventArgs e) {
-            this.IsVisibleChanged -= MainWindow_IsVisibleChanged; ;
-            MiniblinkBrowser.Core.DragEnter -= Core_DragEnter;
-            MiniblinkBrowser.Core.DragDrop -= Core_DragDrop;
-            MiniblinkBrowser.Core.KeyDown -= Core_KeyDown;
             // Closing is cancelled unless the application is shutting down, so the window survives
-            // user close attempts; the socket is only disposed on a real shutdown.
+            // user close attempts; its handlers are removed and the socket disposed only on a real
+            // shutdown.
             e.Cancel = !Helper.IsShuttingDown;
             if (!e.Cancel) {
+                this.IsVisibleChanged -= MainWindow_IsVisibleChanged; ;
+                MiniblinkBrowser.Core.DragEnter -= Core_DragEnter;
+                MiniblinkBrowser.Core.DragDrop -= Core_DragDrop;
+                MiniblinkBrowser.Core.KeyDown -= Core_KeyDown;
                 // ws 关闭
                 Singleton<WebSocketHelper>.Instance.Dispose();
             }
