@@ -106,8 +106,8 @@ namespace WhileboardMain.Helpers
                 return;
             try
             {
-                // Sockets still connecting keep their messages; only the others are released.
-                foreach(var kv in m_SendMsg.Where(pair => pair.Key.State != WebSocketState.Connecting).ToList())
+                // Only sockets that have closed are released; those still opening keep their messages.
+                foreach(var kv in m_SendMsg.Where(pair => pair.Key.State == WebSocketState.Closed).ToList())
                 {
                     kv.Key.Opened -= Ws_Opened;
                     kv.Key.Closed -= Ws_Closed;
