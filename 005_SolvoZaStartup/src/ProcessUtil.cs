@@ -27,7 +27,7 @@ namespace SolvoZa.Startup
             }
             info.UseShellExecute = false;
             info.CreateNoWindow = true;
-            Process.Start(info);
+            Process.Start(info)?.Dispose();
             return true;
         }
 

@@ -78,7 +78,7 @@ namespace SolvoZa.Startup
                 };
                 if (args != null && args.Length != 0)
                 {
-                    startInfo.Arguments = string.Join(" ", args);
+                    startInfo.Arguments = string.Join(" ", args.Select(QuoteArgument));
                 }
 
                 try
@@ -109,10 +109,10 @@ namespace SolvoZa.Startup
             var r = false;
             var pid = 0;
 
-            // The path is resolved against the current working directory, not BaseDirectory, and
-            // "runas" may show a UAC prompt. Returns whether the helper started and its PID, or
+            // The helper sits beside the launcher in BaseDirectory, whatever the working directory,
+            // and "runas" may show a UAC prompt. Returns whether the helper started and its PID, or
             // false and 0.
-            var startInfo = new ProcessStartInfo(Path.Combine(Environment.CurrentDirectory, "SolvozaCrashServer.exe"))
+            var startInfo = new ProcessStartInfo(Path.Combine(BaseDirectory, "SolvozaCrashServer.exe"))
             {
                 UseShellExecute = true,
                 Verb = "runas",

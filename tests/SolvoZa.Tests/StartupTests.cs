@@ -16,6 +16,8 @@ namespace SolvoZa.Tests
 
         private string SolvoZaData => Path.Combine(m_AppData, "peldaro", "SolvoZa");
 
+        private string m_InstallFolder = AppDomain.CurrentDomain.BaseDirectory;
+
         public void Dispose()
         {
             try { Directory.Delete(m_AppData, true); } catch { }
@@ -23,11 +25,13 @@ namespace SolvoZa.Tests
 
         private string RunStartup(params string[] args)
         {
-            var info = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SolvoZa.Startup.exe"))
+            var info = new ProcessStartInfo(Path.Combine(m_InstallFolder, "SolvoZa.Startup.exe"))
             {
                 Arguments = string.Join(" ", args.Select(a => "\"" + a + "\"")),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                // Started from another folder, as the URL protocol starts it.
+                WorkingDirectory = Path.GetTempPath(),
             };
             info.EnvironmentVariables["APPDATA"] = m_AppData;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = m_AppData;
@@ -50,6 +54,23 @@ namespace SolvoZa.Tests
             var expected = new[] { "SolvoZa.exe started with " + forwarded.Length + " argument(s)" }
                 .Concat(forwarded.Select((a, i) => "args[" + i + "]: " + a));
             Assert.Equal(expected, output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void CrashCatcherStartsFromTheInstallFolder()
+        {
+            // BugReport.exe stands in for the crash catcher here, so its start is recorded.
+            m_InstallFolder = Path.Combine(m_AppData, "install");
+            Directory.CreateDirectory(m_InstallFolder);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                File.Copy(file, Path.Combine(m_InstallFolder, Path.GetFileName(file)));
+            }
+            File.Copy(Path.Combine(m_InstallFolder, "BugReport.exe"), Path.Combine(m_InstallFolder, "SolvozaCrashServer.exe"));
+
+            Assert.Contains("SolvoZa.exe started", RunStartup());
+
+            Assert.Equal(new[] { new string[0] }, TestHelper.BugReportCalls(m_AppData, 1, 10000));
         }
 
         [Fact]
