@@ -10,11 +10,14 @@ namespace IPCObject {
 
         public static ConcurrentQueue<string> Message { get; set; }
 
+        private static readonly object m_Lock = new object();
+
         public string SendMessage(string message) {
-            // Lazy creation is not atomic; two first callers could each create a queue, losing one
-            // message.
-            if (Message == null) {
-                Message = new ConcurrentQueue<string>();
+            // The queue is created under a lock, so two first callers share one queue.
+            lock (m_Lock) {
+                if (Message == null) {
+                    Message = new ConcurrentQueue<string>();
+                }
             }
             Message.Enqueue(message);
             return message;
