@@ -30,7 +30,7 @@ namespace WhileboardMain.Helpers
             viewAccessor = null;
         }
 
-        internal bool WirteArgument(string arg, ref int byteLength)
+        internal bool WriteArgument(string arg, ref int byteLength)
         {
             lock (m_Lock)
             {
@@ -76,7 +76,7 @@ namespace WhileboardMain.Helpers
                 process.StartInfo.RedirectStandardError = false;
                 process.EnableRaisingEvents = true;
                 byteLength = 0;
-                WirteArgument(arg, ref byteLength);
+                WriteArgument(arg, ref byteLength);
                 process.StartInfo.Arguments = "\"" + exeName + "\" \"" + byteLength.ToString() + "\"";
                 process.Start();
                   Task.Run(() =>

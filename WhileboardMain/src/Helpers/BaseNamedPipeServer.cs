@@ -45,7 +45,7 @@ namespace WhileboardMain.Helpers
                 // thread.
                 if (_thread != null) return;
                 StartServer();
-                _thread = new Thread(OnIPCReceviceMessage);
+                _thread = new Thread(OnIPCReceiveMessage);
                 _thread.IsBackground = true;
                 _thread.Start();
             }
@@ -81,7 +81,7 @@ namespace WhileboardMain.Helpers
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(IPCQueue), "Channel", WellKnownObjectMode.SingleCall);
         }
 
-        private void OnIPCReceviceMessage()
+        private void OnIPCReceiveMessage()
         {
             // Polls every 100 ms and handles at most one message per pass, so a burst of N
             // messages takes about N*100 ms to drain.
@@ -104,7 +104,7 @@ namespace WhileboardMain.Helpers
                 }
                 catch (Exception ex)
                 {
-                    ex.LogFatal("BaseNamedPipeServer::OnIPCReceviceMessage");
+                    ex.LogFatal("BaseNamedPipeServer::OnIPCReceiveMessage");
                 }
                 finally
                 {

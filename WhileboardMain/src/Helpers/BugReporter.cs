@@ -27,7 +27,7 @@ namespace WhileboardMain.Helpers
         private static readonly string _productName;
         private static readonly string _assemblyLocation;
         private static readonly string _computerName;
-        private static readonly Process m_Progress;
+        private static readonly Process m_Process;
         private static int _reportCount;
 
         #endregion 字段
@@ -44,7 +44,7 @@ namespace WhileboardMain.Helpers
         {
             m_BaseDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             _strBuffer = new StringBuilder(1000);
-            m_Progress = Process.GetCurrentProcess();
+            m_Process = Process.GetCurrentProcess();
 
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             // The temp log folder is wiped once per process start, so reports from earlier runs
@@ -57,7 +57,7 @@ namespace WhileboardMain.Helpers
             // null; a missing attribute throws here instead.
             _productName = (Attribute.GetCustomAttribute(executingAssembly, typeof(AssemblyProductAttribute)) as AssemblyProductAttribute).Product ?? "微赞互动直播";
             _assemblyLocation = executingAssembly.Location;
-            _computerName = GetComputeName();
+            _computerName = GetComputerName();
         }
 
         #endregion 构造函数
@@ -79,7 +79,7 @@ namespace WhileboardMain.Helpers
         /// 获取计算机名
         /// </summary>
         /// <returns></returns>
-        private static string GetComputeName()
+        private static string GetComputerName()
         {
             try
             {
@@ -145,19 +145,18 @@ namespace WhileboardMain.Helpers
                 // The shared buffer is cleared and refilled on every call, so concurrent callers
                 // would interleave; callers here go through the single fatal-log thread.
                 _strBuffer.Clear();
-                string lastbuffer = err;
                 _strBuffer.Append("产品名：").Append(_productName).Append(" 版本号：").Append(_versionCode).AppendLine();
                 _strBuffer.Append("异常标题：").Append(title).AppendLine();
                 _strBuffer.Append("硬件评估水平：").Append(UIHelper.Tier).AppendLine();
                 _strBuffer.Append("UID：").Append(VMLocator.VMUserInfo?.UserId).AppendLine();
                 _strBuffer.Append("客户端时间：").Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")).AppendLine();
                 _strBuffer.Append("进程路径：").Append(_assemblyLocation).AppendLine();
-                m_Progress.Refresh();
+                m_Process.Refresh();
                 // Working set in bytes shown as megabytes, e.g. 157286400 bytes gives 150.00M.
-                _strBuffer.Append("进程占用内存：").AppendFormat("{0:N}M", m_Progress.WorkingSet64 / 1024.0 / 1024.0).AppendLine();
-                _strBuffer.Append("进程线程数：").AppendFormat(m_Progress.Threads.Count.ToString()).AppendLine();
+                _strBuffer.Append("进程占用内存：").AppendFormat("{0:N}M", m_Process.WorkingSet64 / 1024.0 / 1024.0).AppendLine();
+                _strBuffer.Append("进程线程数：").AppendFormat(m_Process.Threads.Count.ToString()).AppendLine();
                 // This is CPU time consumed by the process, not wall-clock time since start.
-                TimeSpan span = m_Progress.TotalProcessorTime;
+                TimeSpan span = m_Process.TotalProcessorTime;
                 _strBuffer.Append("进程已运行时间：").Append(string.Format("{0} 天 {1} 小时 {2} 分钟 {3} 秒", span.Days, span.Hours, span.Minutes, span.Seconds)).AppendLine();
                 _strBuffer.Append("操作系统：").Append(EnvironmentStatisticsHelper.OS).AppendLine();
                 _strBuffer.Append("操作系统位数：").Append(Environment.Is64BitOperatingSystem ? "64bit" : "32bit").AppendLine();
@@ -166,7 +165,7 @@ namespace WhileboardMain.Helpers
                 _strBuffer.Append("总内存：").Append(EnvironmentStatisticsHelper.Memory).AppendLine();
                 _strBuffer.Append("显卡：").Append(EnvironmentStatisticsHelper.GPU).AppendLine();
                 _strBuffer.Append("屏幕：").Append(GetAllScreenInfo()).AppendLine();
-                _strBuffer.Append("异常信息：").Append(lastbuffer).AppendLine();
+                _strBuffer.Append("异常信息：").Append(err).AppendLine();
                 if (!Directory.Exists(_writeDirectory))
                 {
                     Directory.CreateDirectory(_writeDirectory);

@@ -19,7 +19,7 @@ namespace WhileboardMain.Helpers
             return LibHelper.CombineEnvironmentPath(Environment.SpecialFolder.ApplicationData, @"temp\" + Guid.NewGuid().ToString("N"));
         }
 
-        string WirteArgument(string arg)
+        string WriteArgument(string arg)
         {
             string ret;
             try
@@ -55,7 +55,7 @@ namespace WhileboardMain.Helpers
             }
             catch (Exception ex)
             {
-                LibHelper.LogFatal(ex, nameof(GambitMainHelper) + "::" + nameof(WirteArgument));
+                LibHelper.LogFatal(ex, nameof(GambitMainHelper) + "::" + nameof(WriteArgument));
                 return "";
             }
         }
@@ -94,8 +94,8 @@ namespace WhileboardMain.Helpers
                     process.StartInfo.CreateNoWindow = true;
                     process.StartInfo.RedirectStandardError = false;
                     process.EnableRaisingEvents = true;
-                    string fiileName = WirteArgument(arg);
-                    process.StartInfo.Arguments = "\"" + exeName + "\" \"" + fiileName + "\"";
+                    string fileName = WriteArgument(arg);
+                    process.StartInfo.Arguments = "\"" + exeName + "\" \"" + fileName + "\"";
                     process.Start();
                 }
             }

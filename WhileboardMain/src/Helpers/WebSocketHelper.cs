@@ -16,7 +16,7 @@ namespace WhileboardMain.Helpers
 {
     public class WebSocketHelper : Singleton<WebSocketHelper>
     {
-        const string m_ReciceMsgPattern = "(?<k>(\\\\\"|'))";
+        const string m_ReceiveMsgPattern = "(?<k>(\\\\\"|'))";
         static readonly MatchEvaluator m_ReceiveMatchEvaluator = match => match.Value == "'" ? @"\u0027" : @"\""";
         Dictionary<WebSocket, string> m_SendMsg = new Dictionary<WebSocket, string>();
         WebSocket m_WebSocket;
@@ -38,8 +38,8 @@ namespace WhileboardMain.Helpers
                 url += "&scene=200";
             m_WsUrl = url;
             m_JsHandler = jsHandler;
-            var etmJsHandlerExists= m_JsHandler.RunJS("return 'function' === typeof (window.socketOpened)");
-            if (etmJsHandlerExists.ToBoolean(etmJsHandlerExists.JsExecState)==false)
+            var socketOpenedExists= m_JsHandler.RunJS("return 'function' === typeof (window.socketOpened)");
+            if (socketOpenedExists.ToBoolean(socketOpenedExists.JsExecState)==false)
                 return;
             try
             {
@@ -208,7 +208,7 @@ namespace WhileboardMain.Helpers
             string msg = e.Message;
             if (msg.Length < 3 || (msg[0] != '[' && msg[0] != '{'))
                 return;
-            OnReciceMsg(msg);
+            OnReceiveMsg(msg);
         }
 
         void M_WebSocket_Opened(object sender, System.EventArgs e)
@@ -289,8 +289,8 @@ namespace WhileboardMain.Helpers
                 {
                     if (m_IsFirstGetHistory)
                         return;
-                    var etmJsHandlerExists = m_JsHandler.RunJS("return 'function' === typeof (window.socketOpened)");
-                    if (etmJsHandlerExists.ToBoolean(etmJsHandlerExists.JsExecState) == false)
+                    var socketOpenedExists = m_JsHandler.RunJS("return 'function' === typeof (window.socketOpened)");
+                    if (socketOpenedExists.ToBoolean(socketOpenedExists.JsExecState) == false)
                         return;
                     m_IsFirstGetHistory = true;
                     await Task.Delay(800);
@@ -303,7 +303,7 @@ namespace WhileboardMain.Helpers
         }
 
 
-        void OnReciceMsg(string msg)
+        void OnReceiveMsg(string msg)
         {
             if (m_IsOpened == false)
                 return;
@@ -312,7 +312,7 @@ namespace WhileboardMain.Helpers
                 if (m_JsHandler != null)
                 {
                     var jsonToken = JToken.Parse(msg);
-                    msg = Regex.Replace(jsonToken.ToString(Formatting.None), m_ReciceMsgPattern, m_ReceiveMatchEvaluator);//解析JSON时，双引号需要转义符
+                    msg = Regex.Replace(jsonToken.ToString(Formatting.None), m_ReceiveMsgPattern, m_ReceiveMatchEvaluator);//解析JSON时，双引号需要转义符
                     msg = msg.Replace("\\", "\\\\");
                     UIHelper.BeginInvokeOnUI(() =>
                     {
