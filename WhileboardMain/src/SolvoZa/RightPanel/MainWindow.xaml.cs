@@ -98,26 +98,18 @@ namespace SolvoZa.RightPanel {
                 return m_BrowserLoadedCommand ?? (m_BrowserLoadedCommand = new RelayCommand<BrowserLoadedRoutedEventArgs>(arg => {
                     m_JsHandler = arg.JsHandler;
                     m_InvalidateTimer?.Start();
-                    string msg = "GetUserInfo";
-                    JsValue.BindFunction(msg, m_GetUserInfoAction = m_GetUserInfoAction ?? OnGetUserInfo);
-                    string msg2 = "ShowImage";
+                    JsValue.BindFunction("GetUserInfo", m_GetUserInfoAction = m_GetUserInfoAction ?? OnGetUserInfo);
                     // The trailing argument is passed only for functions that read one argument
                     // from the page; the zero-argument callbacks omit it.
-                    JsValue.BindFunction(msg2, m_ShowImageAction = m_ShowImageAction ?? OnShowImage, 1);
-                    string msg3 = "GetBase64Image";
-                    JsValue.BindFunction(msg3, m_GetBase64ImageAction = m_GetBase64ImageAction ?? OnGetBase64Image);
-                    string msg7 = "EndSendImage";
-                    JsValue.BindFunction(msg7, m_EndSendImageAction = m_EndSendImageAction ?? OnEndSendImage);
+                    JsValue.BindFunction("ShowImage", m_ShowImageAction = m_ShowImageAction ?? OnShowImage, 1);
+                    JsValue.BindFunction("GetBase64Image", m_GetBase64ImageAction = m_GetBase64ImageAction ?? OnGetBase64Image);
+                    JsValue.BindFunction("EndSendImage", m_EndSendImageAction = m_EndSendImageAction ?? OnEndSendImage);
                     // Npc
-                    string msg5 = "SetMessageSettings";
-                    JsValue.BindFunction(msg5, m_SetSettingsAction = m_SetSettingsAction ?? OnSetMessageSettings, 1);
+                    JsValue.BindFunction("SetMessageSettings", m_SetSettingsAction = m_SetSettingsAction ?? OnSetMessageSettings, 1);
                     // Npc
-                    string msg6 = "ShowImageDialog";
-                    JsValue.BindFunction(msg6, m_ShowImageDialogAction = m_ShowImageDialogAction ?? OnShowImageDialog);
-                    string msg8 = "SocketSendMessage";
-                    JsValue.BindFunction(msg8, m_SocketSendMessageAction = m_SocketSendMessageAction ?? OnSocketSendMessageAction, 1);
-                    string msg9 = "SetNewCount";
-                    JsValue.BindFunction(msg9, m_SetNewCount = m_SetNewCount ?? OnSetNewCount, 1);
+                    JsValue.BindFunction("ShowImageDialog", m_ShowImageDialogAction = m_ShowImageDialogAction ?? OnShowImageDialog);
+                    JsValue.BindFunction("SocketSendMessage", m_SocketSendMessageAction = m_SocketSendMessageAction ?? OnSocketSendMessageAction, 1);
+                    JsValue.BindFunction("SetNewCount", m_SetNewCount = m_SetNewCount ?? OnSetNewCount, 1);
                 }, false));
             }
         }
@@ -353,7 +345,7 @@ namespace SolvoZa.RightPanel {
             // shutdown.
             e.Cancel = !Helper.IsShuttingDown;
             if (!e.Cancel) {
-                this.IsVisibleChanged -= MainWindow_IsVisibleChanged; ;
+                this.IsVisibleChanged -= MainWindow_IsVisibleChanged;
                 MiniblinkBrowser.Core.DragEnter -= Core_DragEnter;
                 MiniblinkBrowser.Core.DragDrop -= Core_DragDrop;
                 MiniblinkBrowser.Core.KeyDown -= Core_KeyDown;
@@ -376,7 +368,6 @@ namespace SolvoZa.RightPanel {
             MiniblinkBrowser.Core.DragDrop += Core_DragDrop;
             // The handle is valid here because SourceInitialized has already run; it is sent to
             // the host as a 64-bit integer on startup.
-            IntPtr hMainWindow = new WindowInteropHelper(this).Handle;
             JObject jObject = new JObject();
             jObject.Add("MainHwnd", new WindowInteropHelper(this).Handle.ToInt64());
             Singleton<MyNamedPipeServer>.Instance.Send((int)WhileboardMain.Enums.MessageType.STARTUP, jObject);
@@ -528,7 +519,7 @@ namespace SolvoZa.RightPanel {
                         WindowState = WindowState.Normal;
                         Visibility = Visibility.Visible;
                         if (MiniblinkBrowser.Core != null)
-                            ((System.Windows.Forms.Control)MiniblinkBrowser.Core).Visible = true;
+                            MiniblinkBrowser.Core.Visible = true;
                         MiniblinkBrowser?.Core?.Invalidate();
                         m_JsHandler?.RunJS("setWindowVisible(true)");
                         Trace.WriteLine("M OnServerReceive:427" + true);
@@ -538,7 +529,7 @@ namespace SolvoZa.RightPanel {
                         Trace.WriteLine("M OnServerReceive:437" + false);
                         break;
                     case ((int)WhileboardMain.Enums.MessageType.DISABLE):
-                        ((System.Windows.Forms.Control)MiniblinkBrowser.Core).Enabled = bool.Parse(msg);
+                        MiniblinkBrowser.Core.Enabled = bool.Parse(msg);
                         break;
                 }
             });
