@@ -56,7 +56,7 @@ namespace SolvoZa.Startup
         {
             createCachedDirectory();
             m_AssemblyLocation = assemblyLocation;
-            m_ComputerName = getComputeName();
+            m_ComputerName = getComputerName();
             FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(m_AssemblyLocation);
             m_ProductName = versionInfo.FileDescription;
             m_VersionCode = versionInfo.ProductVersion;
@@ -155,7 +155,7 @@ namespace SolvoZa.Startup
         /// <summary>
         /// 获取主机名
         /// </summary>
-        private static string getComputeName()
+        private static string getComputerName()
         {
             try
             {
@@ -223,15 +223,14 @@ namespace SolvoZa.Startup
                 {
                     try
                     {
-                        long totalMemoryMBytes = 0;
+                        long totalMemoryBytes = 0;
                         foreach (var mo in moc)
                         {
-                            // Capacity is in bytes, despite the variable name; every module is
-                            // summed.
-                            totalMemoryMBytes += Convert.ToInt64(mo["Capacity"]);
+                            // Capacity is in bytes; every module is summed.
+                            totalMemoryBytes += Convert.ToInt64(mo["Capacity"]);
                         }
                         // Bytes to GiB, e.g. 17179869184 becomes "16.00GB".
-                        m_TotalMemory = (totalMemoryMBytes / 1024d / 1024d / 1024d).ToString("F2") + "GB";
+                        m_TotalMemory = (totalMemoryBytes / 1024d / 1024d / 1024d).ToString("F2") + "GB";
                     }
                     catch
                     {
@@ -240,7 +239,7 @@ namespace SolvoZa.Startup
             }
         }
 
-        private static string getAvailablMemory()
+        private static string getAvailableMemory()
         {
             try
             {
@@ -255,8 +254,8 @@ namespace SolvoZa.Startup
                         }
                         // AvailableMBytes is in megabytes, so one division gives GB, e.g. 3072
                         // becomes "3.000GB".
-                        var availablMemoryGb = availableMemoryMBytes / 1024d;
-                        return availablMemoryGb.ToString("F3") + "GB";
+                        var availableMemoryGb = availableMemoryMBytes / 1024d;
+                        return availableMemoryGb.ToString("F3") + "GB";
                     }
                 }
             }
@@ -347,7 +346,7 @@ namespace SolvoZa.Startup
 
                 builder.Append("主机名：").Append(m_ComputerName).AppendLine();
                 builder.Append("处理器：").Append(m_CPU).AppendLine();
-                builder.Append("内存：").Append(getAvailablMemory()).Append(" / ").Append(m_TotalMemory).AppendLine();
+                builder.Append("内存：").Append(getAvailableMemory()).Append(" / ").Append(m_TotalMemory).AppendLine();
                 builder.Append("显卡：").Append(m_GPU).AppendLine();
                 builder.Append("屏幕：").Append(getAllScreenInfo()).AppendLine();
                 builder.Append("异常信息：").Append(err).AppendLine();

@@ -232,21 +232,18 @@ namespace SolvoZa.Startup
                 }
                 if (property.Value is DateTime)
                 {
-                    DateTime dt = (DateTime)property.Value;
                     // Formatted with the current culture's default pattern.
-                    SetProtiesNodeDateTime(key, property.Key, dt.ToString());
+                    SetProtiesNodeDateTime(key, property.Key, ((DateTime)property.Value).ToString());
                     return;
                 }
                 if (property.Value is int)
                 {
-                    int _int = (int)property.Value;
-                    SetProtiesNodeNumber(key, property.Key, _int);
+                    SetProtiesNodeNumber(key, property.Key, (int)property.Value);
                     return;
                 }
                 if (property.Value is bool)
                 {
-                    bool _bool = (bool)property.Value;
-                    SetProtiesNodeBool(key, property.Key, _bool);
+                    SetProtiesNodeBool(key, property.Key, (bool)property.Value);
                     return;
                 }
             }

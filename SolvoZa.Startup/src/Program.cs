@@ -34,7 +34,7 @@ namespace SolvoZa.Startup
         public static string DMP_FOLDER_PATH = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\peldaro\\Solvoza";
 
         /// <remarks>360杀毒误杀导致上行直播伴侣提示RegistryLocalMachineProvider创建出错</remarks>
-        private static void TryKillOldProgress(string exeName)
+        private static void TryKillOldProcess(string exeName)
         {
             try
             {
@@ -106,7 +106,7 @@ namespace SolvoZa.Startup
 
         private static Tuple<bool, int> StartCrashCatch()
         {
-            var r = false;
+            var started = false;
             var pid = 0;
 
             // The helper sits beside the launcher in BaseDirectory, whatever the working directory,
@@ -122,14 +122,14 @@ namespace SolvoZa.Startup
             try
             {
                 CrashCatchProcess = Process.Start(startInfo);
-                r = true;
+                started = true;
                 pid = CrashCatchProcess.Id;
             }
             catch (Exception)
             {
             }
 
-            return new Tuple<bool, int>(r, pid);
+            return new Tuple<bool, int>(started, pid);
         }
 
         private static void StopCrashCatch()
@@ -168,7 +168,6 @@ namespace SolvoZa.Startup
                         if (obj.Time > 1)
                         {
                             obj.Time--;
-                            _ = JsonConvert.SerializeObject(obj);
                             File.WriteAllText(CrashFileFlagPath, JsonConvert.SerializeObject(obj), Encoding.UTF8);
                         }
                         else
@@ -194,7 +193,6 @@ namespace SolvoZa.Startup
         {
             int dumpFileNum = 0;
             var bugReporterPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "BugReport.exe");
-            int BugReportId = 6; // 固定参数
             // 200 * 4096 = 819,200 bytes. Only dumps strictly larger are passed to BugReport.exe,
             // and only those are counted in the return value.
             var MAX_LEN = 200 * 4096; // 大于800K的dmp文件才上传
@@ -209,7 +207,7 @@ namespace SolvoZa.Startup
                         if (new FileInfo(f).Length > MAX_LEN)
                         {
                             dumpFileNum++;
-                            ProcessUtil.Run(bugReporterPath, BugReportId,
+                            ProcessUtil.Run(bugReporterPath, BugReporter.BugReportId,
                                 f,       // dmp文件全路径
                                 "null", // 进程id，不需要则传空
                                 "true", // 是不是dmp文件，不需要则传空
@@ -275,7 +273,7 @@ namespace SolvoZa.Startup
             CheckStartCrashCatch();
 
             var exeName = "";
-            m_MainExePath = Path.Combine(new string[] { Path.Combine(BaseDirectory, ExeNames[0]) });
+            m_MainExePath = Path.Combine(BaseDirectory, ExeNames[0]);
             if (args == null || args.Length < 1)
             {
                 exeName = ExeNames[0];
@@ -304,7 +302,7 @@ namespace SolvoZa.Startup
             Process process = null;
             try
             {
-                TryKillOldProgress(exeName);
+                TryKillOldProcess(exeName);
 
                 NewSDKRecord();
 
@@ -350,11 +348,11 @@ namespace SolvoZa.Startup
                     {
                         UpSensorEvent(error);
                     }
-                    BugReporteErrorLog(error);
+                    BugReportErrorLog(error);
                     var num = UploadDmpFile();
                     if (!string.IsNullOrEmpty(error) || num > 0)
                     {
-                        BugReporteLogOfSdkRecord();
+                        BugReportLogOfSdkRecord();
                     }
                 }
             }
@@ -362,7 +360,7 @@ namespace SolvoZa.Startup
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    var error = Convert.ToString(ex.Message);
+                    var error = ex.Message;
                     // Process.Start throws when the client exe is missing. This matches only the
                     // Chinese-localized message, so other Windows languages skip the notice.
                     if (error.Contains("找不到指定的文件"))
@@ -443,7 +441,7 @@ namespace SolvoZa.Startup
             return error;
         }
 
-        private static void BugReporteErrorLog(string error)
+        private static void BugReportErrorLog(string error)
         {
             try
             {
@@ -454,7 +452,7 @@ namespace SolvoZa.Startup
             }
         }
 
-        private static void BugReporteLogOfSdkRecord()
+        private static void BugReportLogOfSdkRecord()
         {
             var path = Path.Combine(AppDataPath, "sdkRecord.json");
             try
@@ -534,12 +532,12 @@ namespace SolvoZa.Startup
             // The window is widened by one second on each side and converted to UTC, because
             // TimeCreated/@SystemTime is stored in UTC. The .000Z and .999Z suffixes cover the
             // whole boundary seconds.
-            var log1 = startTime.Subtract(TimeSpan.FromSeconds(1));
-            log1 = log1.ToUniversalTime();
-            string startFlag = log1.ToString("s") + ".000Z";
-            var log2 = endTime.Add(TimeSpan.FromSeconds(1));
-            log2 = log2.ToUniversalTime();
-            string endFlag = log2.ToString("s") + ".999Z";
+            var searchStart = startTime.Subtract(TimeSpan.FromSeconds(1));
+            searchStart = searchStart.ToUniversalTime();
+            string startFlag = searchStart.ToString("s") + ".000Z";
+            var searchEnd = endTime.Add(TimeSpan.FromSeconds(1));
+            searchEnd = searchEnd.ToUniversalTime();
+            string endFlag = searchEnd.ToString("s") + ".999Z";
 
             var sources = new List<string>();
             const string logName = "Application";
