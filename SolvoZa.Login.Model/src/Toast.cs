@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Threading;
 using SolvoZa.Login.Util;
 
-#nullable disable
-
 namespace SolvoZa.Login.Model
 {
     /// <summary>

@@ -286,13 +286,13 @@ namespace SolvoZa.AnswerMachine.ViewModel
             }
             else
             {
-                string CorrectAnswer = "";
+                string CorrectOptions = "";
                 foreach (string Item in CorrectAnswers)
                 {
-                    CorrectAnswer += Item + ",";
+                    CorrectOptions += Item + ",";
                 }
                 // Throws if CorrectAnswers is empty, because Substring gets length -1.
-                return CorrectAnswer.Substring(0, CorrectAnswer.Length - 1);
+                return CorrectOptions.Substring(0, CorrectOptions.Length - 1);
             }
         }
 
